@@ -121,11 +121,11 @@ namespace AZ_YingSwei {
                         Apparel top = (Apparel)ThingMaker.MakeThing(topDef);
                         // Each piece is made fresh and put on only if its def is loaded, so a
                         // missing top or bottom just leaves that slot as generated.
-                        __result.apparel.Wear(top, true, false);
+                        __result.apparel.Wear(top, false, false);
                     }
                     if (bottomDef != null) {
                         Apparel bottom = (Apparel)ThingMaker.MakeThing(bottomDef);
-                        __result.apparel.Wear(bottom, true, false);
+                        __result.apparel.Wear(bottom, false, false);
                     }
                 }
             }

@@ -66,14 +66,14 @@ namespace AZ_YingSwei
                     // A missing def just skips that piece; each def that is found is made as a new
                     // thing and worn.
                     Apparel top = (Apparel)ThingMaker.MakeThing(topDef);
-                    __result.apparel.Wear(top, true, false);
+                    __result.apparel.Wear(top, false, false);
                 }
 
                 // 穿上自定义下装
                 if (bottomDef != null)
                 {
                     Apparel bottom = (Apparel)ThingMaker.MakeThing(bottomDef);
-                    __result.apparel.Wear(bottom, true, false);
+                    __result.apparel.Wear(bottom, false, false);
                 }
             }
         } 

@@ -36,6 +36,8 @@ namespace Verse {
 
             Defs.Add(new IncidentCategoryDef { defName = "Misc" });
             Defs.Add(new PawnKindDef { defName = "Colonist" });
+            Defs.Add(new ThingDef { defName = "Pants", thingClass = typeof(Apparel),
+                apparel = new ApparelProperties { layers = { "OnSkin" } } });
             var links = new List<Action>();
             foreach (string xml in folders.SelectMany(dir => Files(dir, "Defs", "*.xml")))
                 foreach (XElement element in XDocument.Load(xml).Root.Elements())

@@ -14,10 +14,23 @@ namespace RimWorld {
 
     public class Apparel : Thing { }
 
+    public class ApparelProperties {
+        public List<string> layers = new List<string>();
+    }
+
     public class Pawn_ApparelTracker {
+        public Pawn pawn;
         public List<Apparel> worn = new List<Apparel>();
 
-        public void Wear(Apparel apparel, bool dropReplaced = true, bool locked = false) => worn.Add(apparel);
+        public void Wear(Apparel apparel, bool dropReplaced = true, bool locked = false) {
+            bool Covers(Apparel a) => a.def.apparel.layers.Intersect(apparel.def.apparel.layers).Any();
+            if (dropReplaced && pawn.Map == null && worn.Any(Covers)) {
+                Console.Error.WriteLine("Error: no map to drop on");
+                return;
+            }
+            worn.RemoveAll(Covers);
+            worn.Add(apparel);
+        }
     }
 
     public class Pawn_StoryTracker {
@@ -50,7 +63,7 @@ namespace RimWorld {
         public static Pawn GeneratePawn(PawnGenerationRequest request) {
             List<HairDef> hairs = Host.Defs.OfType<HairDef>().ToList();
             float Shade() => (float)Host.Rand.NextDouble() * 0.8f;
-            return new Pawn {
+            var pawn = new Pawn {
                 kindDef = request.KindDef,
                 Faction = request.Faction,
                 Name = new NameSingle("Pawn" + Host.Rand.Next(1000, 10000)),
@@ -60,6 +73,9 @@ namespace RimWorld {
                 },
                 apparel = new Pawn_ApparelTracker()
             };
+            pawn.apparel.pawn = pawn;
+            pawn.apparel.Wear((Apparel)ThingMaker.MakeThing(DefDatabase<ThingDef>.GetNamed("Pants")));
+            return pawn;
         }
     }
 

@@ -30,6 +30,7 @@ namespace Verse {
 
     public class ThingDef : Def {
         public Type thingClass = typeof(Thing);
+        public ApparelProperties apparel;
         public List<CompProperties> comps = new List<CompProperties>();
     }
 

@@ -33,13 +33,13 @@ public class RaceSystemTests {
     }
 
     [Theory]
-    [InlineData("yingswei", "应瑞", "AZ_YingSwei_Hair", 2)]
-    [InlineData("ugolino", "乌戈里诺", "AZ_Ugolino_Hair", 0)]
-    public void KindIsPlayerOnlyUniqueAndDressed(string kind, string name, string hair, int pieces) {
+    [InlineData("yingswei", "应瑞", "AZ_YingSwei_Hair", 2, "AZ_YingSwei_Bottom")]
+    [InlineData("ugolino", "乌戈里诺", "AZ_Ugolino_Hair", 1, "Pants")]
+    public void KindIsPlayerOnlyUniqueAndDressed(string kind, string name, string hair, int pieces, string last) {
         Assert.Null(Generate(kind, Find.FactionManager.RandomEnemyFaction()));
         Pawn pawn = Generate(kind, Faction.OfPlayer);
-        Assert.Equal((name, hair, Color.white, pieces),
-                     (pawn.Name.ToString(), pawn.story.hairDef.defName, pawn.story.HairColor, pawn.apparel.worn.Count));
+        Assert.Equal((name, hair, Color.white, pieces, last), (pawn.Name.ToString(), pawn.story.hairDef.defName,
+                     pawn.story.HairColor, pawn.apparel.worn.Count, pawn.apparel.worn.Last().def.defName));
         GenSpawn.Spawn(pawn, Home.Center, Home);
         Assert.Null(Generate(kind, Faction.OfPlayer));
     }

@@ -17,8 +17,8 @@ public class ForceHairTests {
     public void YingSweiIsPlayerOnlyUniqueAndDressed() {
         Assert.Null(Generate(Find.FactionManager.RandomEnemyFaction()));
         Pawn she = Generate(Faction.OfPlayer);
-        Assert.Equal(("应瑞", "AZ_YingSwei_Hair", Color.white, 2),
-                     (she.Name.ToString(), she.story.hairDef.defName, she.story.HairColor, she.apparel.worn.Count));
+        Assert.Equal(("应瑞", "AZ_YingSwei_Hair", Color.white, 2, "AZ_YingSwei_Bottom"), (she.Name.ToString(),
+                     she.story.hairDef.defName, she.story.HairColor, she.apparel.worn.Count, she.apparel.worn.Last().def.defName));
         GenSpawn.Spawn(she, colonist.Position, colonist.Map);
         Assert.Null(Generate(Faction.OfPlayer));
     }
