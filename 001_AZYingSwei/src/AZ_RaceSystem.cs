@@ -193,7 +193,7 @@ namespace AZ_YingSwei {
     // 乌戈里诺 任务剧情代码
     // ==========================================
 
-    // 1. 事件制作器
+    // 事件制作器
     public class IncidentWorker_UgolinoRescue : IncidentWorker {
         protected override bool TryExecuteWorker(IncidentParms parms) {
             // Checks for an existing "ugolino" before the site is created, because the generation
@@ -265,7 +265,7 @@ namespace AZ_YingSwei {
         }
     }
 
-    // 2. 实际 GenStep
+    // 实际 GenStep
     public class GenStep_UgolinoRescue : GenStep {
         /// <summary>
         /// Fixed seed part for this step's random choices, separate from other generation steps.

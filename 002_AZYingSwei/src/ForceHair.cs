@@ -12,7 +12,7 @@ using HarmonyLib;
  
 namespace AZ_YingSwei 
 { 
-    // 1. 静态加载 
+    // 静态加载 
     [StaticConstructorOnStartup] 
     public static class Init 
     { 
@@ -25,7 +25,7 @@ namespace AZ_YingSwei
         } 
     } 
  
-    // 2. 强制换发型补丁 
+    // 强制换发型补丁 
     [HarmonyPatch(typeof(PawnGenerator), "GeneratePawn", new System.Type[] { typeof(PawnGenerationRequest) })] 
     public static class Patch_YingSwei_Final 
     { 
@@ -79,7 +79,7 @@ namespace AZ_YingSwei
         } 
     }
 
-    // 2.5 应瑞只能作为玩家阵营生成，且全局唯一
+    // 应瑞只能作为玩家阵营生成，且全局唯一
     [HarmonyPatch(typeof(PawnGenerator), "GeneratePawn", new System.Type[] { typeof(PawnGenerationRequest) })]
     public static class Patch_UniquePawn
     {
@@ -110,7 +110,7 @@ namespace AZ_YingSwei
         }
     }
 
-    // 3. 自定义事件：应瑞加入
+    // 自定义事件：应瑞加入
     public class IncidentWorker_YingSweiJoin : IncidentWorker
     {
         protected override bool TryExecuteWorker(IncidentParms parms)
