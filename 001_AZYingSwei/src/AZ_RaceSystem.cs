@@ -21,8 +21,7 @@ namespace AZ_YingSwei {
         static Init() {
             // PatchAll applies every [HarmonyPatch] class in this assembly, so both GeneratePawn
             // patches below take effect here at startup.
-            var harmony = new Harmony("az.yingswei.core");
-            harmony.PatchAll();
+            new Harmony("az.yingswei.core").PatchAll();
         }
     }
 
@@ -213,12 +212,10 @@ namespace AZ_YingSwei {
                 return false;
             }
 
-            PlanetTile tile = targetMap.Tile;
-
             // Looks for a passable tile 3 to 20 tiles of travel from the home map's tile; failure
             // ends the incident without a site.
             if (!TileFinder.TryFindPassableTileWithTraversalDistance(
-                    tile, 3, 20, out PlanetTile tempTile)) {
+                    targetMap.Tile, 3, 20, out PlanetTile tempTile)) {
                 Messages.Message("信物报错：大地图附近没有可供生成据点的空地。",
                                  MessageTypeDefOf.RejectInput, false);
                 return false;

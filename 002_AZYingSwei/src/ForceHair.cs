@@ -20,8 +20,7 @@ namespace AZ_YingSwei
         { 
             // PatchAll applies every HarmonyPatch class in this assembly, including both
             // GeneratePawn patches, once at game start.
-            Harmony h = new Harmony("az.yingswei.core"); 
-            h.PatchAll(); 
+            new Harmony("az.yingswei.core").PatchAll(); 
         } 
     } 
  
