@@ -215,7 +215,7 @@ namespace AZ_YingSwei {
             // Looks for a passable tile 3 to 20 tiles of travel from the home map's tile; failure
             // ends the incident without a site.
             if (!TileFinder.TryFindPassableTileWithTraversalDistance(
-                    targetMap.Tile, 3, 20, out PlanetTile tempTile)) {
+                    targetMap.Tile, 3, 20, out PlanetTile siteTile)) {
                 Messages.Message("信物报错：大地图附近没有可供生成据点的空地。",
                                  MessageTypeDefOf.RejectInput, false);
                 return false;
@@ -238,7 +238,7 @@ namespace AZ_YingSwei {
                                 new SitePartParams { threatPoints = threatPoints }
                             )
                           },
-                    tempTile,
+                    siteTile,
                     Find.FactionManager.RandomEnemyFaction(false, false, true, TechLevel.Industrial),
                     true
                 );
